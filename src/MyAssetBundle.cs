@@ -7,7 +7,7 @@ using UnityEngine;
 public class MyAssetBundle : MonoBehaviour
 {
     static public MyAssetBundle m_Instance = null;
-    private string m_ServerUrl = "http://patch.example:8080";
+    public string m_ServerUrl = "http://patch.example:8080";
     public string m_GameName = string.Empty;
     public bool m_LocalResource = false;
     public string m_UpdateUrl;

@@ -1,0 +1,4 @@
+public class Version
+{
+    public static string m_Version = "1.0.0";
+}
