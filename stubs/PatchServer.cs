@@ -38,10 +38,10 @@ public class PatchServer : IDisposable
                 return;
             }
             string path = Path.Combine(root, Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/'));
-            if (File.Exists(path))
-                context.Response.OutputStream.Write(File.ReadAllBytes(path));
-            else
-                context.Response.StatusCode = 404;
+            byte[] body = File.Exists(path) ? File.ReadAllBytes(path) : null;
+            context.Response.StatusCode = body != null ? 200 : 404;
+            context.Response.ContentLength64 = body?.Length ?? 0;
+            context.Response.OutputStream.Write(body ?? new byte[0]);
             Console.WriteLine("PatchServer: GET " + context.Request.Url.AbsolutePath + " " + context.Response.StatusCode);
             context.Response.Close();
         }
