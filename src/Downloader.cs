@@ -3,7 +3,7 @@ using System.IO;
 
 using UnityEngine;
 
-public class Downloader : MonoBehaviour
+public abstract class Downloader : MonoBehaviour
 {
     public string m_MyName;
     public string m_LocalPath;
@@ -26,9 +26,7 @@ public class Downloader : MonoBehaviour
         return !string.IsNullOrEmpty(m_LocalPath);
     }
 
-    public virtual void OnDownload(AssetBundle assetbundle, byte[] bytes)
-    {
-    }
+    public abstract void OnDownload(AssetBundle assetbundle, byte[] bytes);
 
     IEnumerator Download(string sUrl, string sLocalUrl, uint iCRC)
     {

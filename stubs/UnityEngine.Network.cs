@@ -141,6 +141,7 @@ namespace UnityEngine
             }
         }
 
+        // The reply is in: nothing is left open.
         public void DestroyPing()
         {
         }
