@@ -32,13 +32,14 @@ public abstract class Downloader : MonoBehaviour
     {
         string sLocalFile = string.IsNullOrEmpty(sLocalUrl) ? null : sLocalUrl.Replace("file://", string.Empty);
         bool bPack = m_MyName.LastIndexOf("_pack") >= 0;
+        bool bAskPlayer = bPack && !Caching.IsVersionCached(sUrl, (int)iCRC);
         WWW www = null;
         if (sLocalFile != null && File.Exists(sLocalFile))
         {
             m_LocalPath = sLocalFile;
             OnDownload(null, File.ReadAllBytes(sLocalFile));
         }
-        else if (bPack && !Caching.IsVersionCached(sUrl, (int)iCRC) && !IsNeedDownload())
+        else if (bAskPlayer && !IsNeedDownload())
         {
             // the player is asked first: DownloadAllResource's second pass shows the sure panel and starts it again
             MyAssetBundle.GetInstance().SetNeedDownload(m_MyName, true);
@@ -46,7 +47,7 @@ public abstract class Downloader : MonoBehaviour
         }
         else
         {
-            while (bPack && !Caching.IsVersionCached(sUrl, (int)iCRC) && !UILoading.IsSureDownload())
+            while (bAskPlayer && !UILoading.IsSureDownload())
             {
                 yield return null;
             }
