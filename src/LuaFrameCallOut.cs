@@ -111,11 +111,22 @@ public class LuaFrameCallOut : MonoBehaviour {
         int iNewFrame = m_FrameCount + iFramePass;
         if(m_LuaFuncList.ContainsKey(iNewFrame))
         {
+            foreach(CallOutObject obj in m_LuaFuncList[iNewFrame])
+            {
+                obj.Release();
+            }
             m_LuaFuncList.Remove(iNewFrame);
         }
     }
     public void RemoveAll()
     {
+        foreach(List<CallOutObject> l in m_LuaFuncList.Values)
+        {
+            foreach(CallOutObject obj in l)
+            {
+                obj.Release();
+            }
+        }
         m_LuaFuncList = new Dictionary<int, List<CallOutObject>>();
     }
 }

@@ -14,7 +14,7 @@ public class LuaProxy:MonoBehaviour
     public Dictionary<string, LuaFunction> m_LuaFunctionCache = new Dictionary<string, LuaFunction>();
 
     public Dictionary<string, bool> m_ScriptsLoaded = new Dictionary<string, bool>();
-    public StringDictionary m_ScriptContainer = new StringDictionary();
+    public Dictionary<string, string> m_ScriptContainer = new Dictionary<string, string>();
     public bool m_LoadAll = false;
 
     public int m_ResetFrame = -1;
@@ -82,8 +82,15 @@ public class LuaProxy:MonoBehaviour
                 return null;
             }
 
-            object[] ret = func.Call(args);
-            func.Dispose();
+            object[] ret = null;
+            try
+            {
+                ret = func.Call(args);
+            }
+            finally
+            {
+                func.Dispose();
+            }
             return ret;
         }
         catch (System.Exception e)
@@ -251,7 +258,7 @@ public class LuaProxy:MonoBehaviour
         
         m_L = new LuaState();
         m_ScriptsLoaded = new Dictionary<string, bool>();
-        m_ScriptContainer = new StringDictionary();
+        m_ScriptContainer = new Dictionary<string, string>();
         m_LoadAll = false;
 
         MyAssetBundle myAssetBundle = MyAssetBundle.GetInstance();

@@ -213,9 +213,10 @@ public class MyAssetBundle : MonoBehaviour
         string[] t2 = v2.Split('.');
         for (int i = 0; i < t1.Length; i++)
         {
-            if (int.Parse(t1[i]) > int.Parse(t2[i]))
+            int iPart2 = i < t2.Length ? int.Parse(t2[i]) : 0;
+            if (int.Parse(t1[i]) > iPart2)
                 return 1;
-            else if (int.Parse(t1[i]) < int.Parse(t2[i]))
+            else if (int.Parse(t1[i]) < iPart2)
                 return -1;
         }
 
@@ -407,6 +408,7 @@ public class MyAssetBundle : MonoBehaviour
                             iConnectTime = ping.time;
                             sUrl = url;
                         }
+                        ping.DestroyPing();
 
                         if (iConnectTime < 50)
                         {

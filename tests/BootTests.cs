@@ -39,12 +39,13 @@ public class BootTests : Scene
     }
 
     [Theory]
-    [InlineData("NewVersion")]
-    [InlineData("NewVersion_standalone")]
-    public void NewerClient_IsOpenedAfterTheConfirmAndTheGameQuits(string sKey)
+    [InlineData("NewVersion", "1.0.1")]
+    [InlineData("NewVersion_standalone", "1.0.1")]
+    [InlineData("NewVersion", "1.0.0.1")]
+    public void NewerClient_IsOpenedAfterTheConfirmAndTheGameQuits(string sKey, string sNewVersion)
     {
         Assert.Equal("NewVersion_standalone", "NewVersion_" + PlatformInterface.InitSharedInstanceByConfigFile().GetPlatformName().ToLower());
-        Write(VersionFile, Packs + sKey + "\t1.0.1;https://update.invalid/client\n");
+        Write(VersionFile, Packs + sKey + "\t" + sNewVersion + ";https://update.invalid/client\n");
         Program.BuildScene(m_Server.Url);
 
         Assert.True(Program.RunUntil(SurePanelShown, bClickSure: false));

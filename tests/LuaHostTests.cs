@@ -36,9 +36,10 @@ public class LuaHostTests : Scene
         Assert.Equal("a", json["name"]);
         Assert.Equal(new object[] { 1L, 2.5 }, (List<object>)json["ids"]);
 
-        proxy.OnDownloadScript("script_pack", new UnityEngine.Object[] { PackScript("ui.main.panel", "") });
+        proxy.OnDownloadScript("script_pack", new UnityEngine.Object[] { PackScript("ui.main.panel", ""), PackScript("UI.Login", "") });
         proxy.BuildNamespace();
         Assert.Equal("table", Lua("type(ui.main.panel)"));
+        Assert.Equal("table", Lua("type(UI.Login)"));
     }
 
     [Fact]
