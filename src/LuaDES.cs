@@ -5,11 +5,6 @@ using System.Text;
 
 public class LuaDES
 {
-    public LuaDES()
-    {
-    
-    }
-
     public static string m_Key = "CHANGEME";
     public static byte[] m_RGBIV = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
 

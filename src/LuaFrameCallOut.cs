@@ -7,9 +7,6 @@ public class CallOutObject
 {
     public bool m_Removed;
     public LuaFunction m_Func;
-    public CallOutObject()
-    {
-    }
     ~CallOutObject()
     {
         Release();
@@ -43,10 +40,6 @@ public class CallOutObject
 public class LuaFrameCallOut : MonoBehaviour {
     public static LuaFrameCallOut m_Instance;
 
-    public LuaFrameCallOut () 
-    {
-
-    }
     public static LuaFrameCallOut GetInstance()
     {
         return m_Instance;
@@ -102,8 +95,7 @@ public class LuaFrameCallOut : MonoBehaviour {
         obj.m_Removed = false;
         obj.m_Func = func;
 
-        List<CallOutObject> l = m_LuaFuncList[iNewFrame];
-        l.Add(obj);
+        m_LuaFuncList[iNewFrame].Add(obj);
         return obj;
     }
     public void RemoveFrameCallOut(int iFramePass)

@@ -18,10 +18,6 @@ public class LuaProxy:MonoBehaviour
     public bool m_LoadAll = false;
 
     public int m_ResetFrame = -1;
-    public LuaProxy()
-    {
-        
-    }
     public static LuaProxy m_Instance = null;
     public static LuaProxy GetInstance()
     {
@@ -55,9 +51,7 @@ public class LuaProxy:MonoBehaviour
             {
                 return null;
             }
-            object[] ret = m_L.DoString(sCode,sChunkName,null);
-
-            return ret;
+            return m_L.DoString(sCode,sChunkName,null);
         }
         catch (System.Exception e)
         {
@@ -75,23 +69,20 @@ public class LuaProxy:MonoBehaviour
             {
                 return null;
             }
-            LuaFunction func = null;
-            func = m_L.GetFunction(sFuncName);
+            LuaFunction func = m_L.GetFunction(sFuncName);
             if (func == null)
             {
                 return null;
             }
 
-            object[] ret = null;
             try
             {
-                ret = func.Call(args);
+                return func.Call(args);
             }
             finally
             {
                 func.Dispose();
             }
-            return ret;
         }
         catch (System.Exception e)
         {
@@ -107,14 +98,11 @@ public class LuaProxy:MonoBehaviour
         }
         LuaFunction func = m_LuaFunctionCache[sFullName];
         func.Dispose();
-        func = null;
         m_LuaFunctionCache.Remove(sFullName);
     }
     public void RemoveAllLuaFunction()
     {
-        Dictionary<string, LuaFunction>.ValueCollection l = m_LuaFunctionCache.Values;
-
-        foreach(LuaFunction func in l)
+        foreach(LuaFunction func in m_LuaFunctionCache.Values)
         {
             func.Dispose();
 
@@ -196,9 +184,7 @@ public class LuaProxy:MonoBehaviour
     {
         foreach(string sScript in m_ScriptContainer.Keys)
         {
-            string sScriptKey = sScript;
-
-            string[] sPathList = sScriptKey.Split('.');
+            string[] sPathList = sScript.Split('.');
             string sStart = string.Empty;
 
             foreach(string sString in sPathList)

@@ -41,10 +41,6 @@ public class MyAssetBundle : MonoBehaviour
 
     public bool m_CloundTest = false;
 
-    public MyAssetBundle()
-    {
-    }
-
     static public MyAssetBundle GetInstance()
     {
         return m_Instance;
@@ -174,8 +170,7 @@ public class MyAssetBundle : MonoBehaviour
         {
             size = maxSize;
         }
-        string t = string.Format("预期缓存大小：{0}\n最大可用缓存空间：{1}\n实际缓存大小：{2}\n已用空间：{3}\n剩余空间：{4}\n", iCachingSize, maxSize, size, occSize, freeSize);
-        DebugView.Log(t);
+        DebugView.Log(string.Format("预期缓存大小：{0}\n最大可用缓存空间：{1}\n实际缓存大小：{2}\n已用空间：{3}\n剩余空间：{4}\n", iCachingSize, maxSize, size, occSize, freeSize));
     }
 
 
@@ -189,9 +184,7 @@ public class MyAssetBundle : MonoBehaviour
             string[] temp = line.Split('\t');
             if (temp.Length < 2)
                 continue;
-            string sKey = temp[0];
-            string iVersion = temp[1];
-            versionInfo[sKey] = iVersion;
+            versionInfo[temp[0]] = temp[1];
         }
 
         return versionInfo;

@@ -8,7 +8,6 @@ public class ScriptDownloader : Downloader
 {
     public override void OnDownload(AssetBundle assetbundle, byte[] bytes)
     {
-        LuaProxy proxy = null;
         UnityEngine.Object[] objs = null;
         if (assetbundle == null)
         {
@@ -22,8 +21,7 @@ public class ScriptDownloader : Downloader
             objs = assetbundle.LoadAll();
         }
         
-        proxy = LuaProxy.GetInstance();
-        proxy.OnDownloadScript(m_MyName, objs);
+        LuaProxy.GetInstance().OnDownloadScript(m_MyName, objs);
 
         Resources.UnloadUnusedAssets();
 
