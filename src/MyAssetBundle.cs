@@ -174,17 +174,17 @@ public class MyAssetBundle : MonoBehaviour
     }
 
 
-    public Dictionary<string, string> PraseVersionInfo(string sVersionContext)
+    public Dictionary<string, string> PraseVersionInfo(string sVersionText)
     {
         Dictionary<string, string> versionInfo = new Dictionary<string, string>();
-        sVersionContext = sVersionContext.Replace("\r\n", "\n");
-        string[] lines = sVersionContext.Split('\n');
+        sVersionText = sVersionText.Replace("\r\n", "\n");
+        string[] lines = sVersionText.Split('\n');
         foreach (string line in lines)
         {
-            string[] temp = line.Split('\t');
-            if (temp.Length < 2)
+            string[] parts = line.Split('\t');
+            if (parts.Length < 2)
                 continue;
-            versionInfo[temp[0]] = temp[1];
+            versionInfo[parts[0]] = parts[1];
         }
 
         return versionInfo;
@@ -216,7 +216,7 @@ public class MyAssetBundle : MonoBehaviour
         return 0;
     }
 
-    public IEnumerator OnCheckVersion(string sVersionContext)
+    public IEnumerator OnCheckVersion(string sVersionText)
     {
         Debug.Log("OnCheckVersion");
         UILoading.SetCheckResource(true);
@@ -224,7 +224,7 @@ public class MyAssetBundle : MonoBehaviour
 
         m_CurPack = 0;
         m_TolPack = 0;
-        m_VersionInfo = PraseVersionInfo(sVersionContext);
+        m_VersionInfo = PraseVersionInfo(sVersionText);
         foreach (string sKey in m_VersionInfo.Keys)
         {
             string sVersion = m_VersionInfo[sKey];
@@ -353,12 +353,12 @@ public class MyAssetBundle : MonoBehaviour
         string sUrl = null;
 
         List<string> tempUrls = new List<string>(urls);
-        string[] urls2 = new string[tempUrls.Count];
+        string[] shuffledUrls = new string[tempUrls.Count];
         int iIdx = 0;
         while (tempUrls.Count > 0)
         {
             int idx = UnityEngine.Random.Range(0, tempUrls.Count);
-            urls2[iIdx++] = tempUrls[idx];
+            shuffledUrls[iIdx++] = tempUrls[idx];
             tempUrls.RemoveAt(idx);
         }
 
@@ -368,7 +368,7 @@ public class MyAssetBundle : MonoBehaviour
             float fWaitTime = 0.1f;
             int iConnectTime = 10000000;
             DebugView.Log("网络测速开始");
-            foreach (string url in urls2)
+            foreach (string url in shuffledUrls)
             {
                 string sTestUrl = url.Replace("http://", string.Empty);
                 int idx = sTestUrl.IndexOf(':');
@@ -419,7 +419,7 @@ public class MyAssetBundle : MonoBehaviour
 
         if (string.IsNullOrEmpty(sUrl))
         {
-            sUrl = urls2[UnityEngine.Random.Range(0, urls2.Length)];
+            sUrl = shuffledUrls[UnityEngine.Random.Range(0, shuffledUrls.Length)];
         }
 
         DebugView.Log("网络选择 " + sUrl);
