@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// J1-J4: the boot and hot update, as the host runs it against the patch server stand-in.
+// The boot and hot update, as the host runs it against the patch server stand-in.
 public class BootTests : Scene
 {
     static string Lua(string sName) => (string)Proxy.CallFunction("jsondata.Get", sName)[0];

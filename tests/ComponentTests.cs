@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// J13-J14: the small components, on GameObjects of the stand-in engine.
+// The small components, on GameObjects of the stand-in engine.
 public class ComponentTests : Scene
 {
     static NcAttachSound UIRootWithMusic()

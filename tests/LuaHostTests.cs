@@ -7,7 +7,7 @@ using Lua;
 using UnityEngine;
 using Xunit;
 
-// J5-J12: the Lua host, on the boot GameObject after the boot has run.
+// The Lua host, on the boot GameObject after the boot has run.
 public class LuaHostTests : Scene
 {
     // A script as a script pack holds it: an 8-character head, then the LuaDES text reversed.
